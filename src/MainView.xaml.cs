@@ -1,14 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Win7UI;
-using Win7UI.Infrastructure.Service;
-using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Composite.Presentation.Events;
 using Win7UI.Infrastructure;
 using System.Windows.Threading;
-using Win7UI.Infrastructure.Events;
 namespace Prism.Modules.Sync
 {
     /// <summary>

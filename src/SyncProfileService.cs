@@ -4,28 +4,14 @@ using CommApiInterop;
 using Win7UI.Infrastructure;
 using CommApiInterop.BtvSdk;
 using System.Windows;
-using Microsoft.Practices.Composite.Regions;
 using System.Threading;
 using Prism.Modules.Sync;
 using System.Windows.Threading;
 using Win32 = CommApiInterop.Win32;
-using Win7UI;
-using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Composite.Presentation.Regions;
-using Microsoft.Practices.Composite.Presentation.Events;
 using System.Timers;
-using Win7UI.Infrastructure.Events;
-using Win7UI.Infrastructure.Service;
 
 namespace Prism.Modules.Sync
 {
-    public interface ISyncProfileService : IProfileService
-    {
-        event ProfilePropertyChanged OnSyncStatusChanged;
-        event ProfilePropertyChanged OnBackupStatusChanged;
-        event ProfilePropertyChanged OnRestoreStatusChanged;
-    }
-
     public class SyncProfileService : BaseProfileService, ISyncProfileService
     {
         #region Declare syncStatus
