@@ -248,14 +248,12 @@ namespace Prism.Modules.Sync
       public static bool isbkpResSupport()
       {
           
-          RegistryKey LM = Registry.LocalMachine;
-          RegistryKey regkey = LM.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
+          RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
           if (regkey == null)
           {
               return false;
           }
-          object objNeedRestore;
-          objNeedRestore = regkey.GetValue("NeedRestoreItem");
+          object objNeedRestore = regkey.GetValue("NeedRestoreItem");
           if (null != objNeedRestore)
           {
               string strUserResPath = objNeedRestore.ToString();

@@ -35,7 +35,7 @@ namespace Prism.Modules.Sync
                 return guid;
             }
         }
-        #region Status)
+        #region Status
         public event ProfilePropertyChanged OnSyncStatusChanged;
         public event ProfilePropertyChanged OnBackupStatusChanged;
         public event ProfilePropertyChanged OnRestoreStatusChanged;
@@ -149,10 +149,6 @@ namespace Prism.Modules.Sync
         #region Send Command
         private void SendCmd(int cmd)
         {
-            int structSize = Marshal.SizeOf(ApplicationInfo.Instance.Address);
-            IntPtr pAddrs = Marshal.AllocHGlobal(structSize);
-            Marshal.StructureToPtr(ApplicationInfo.Instance.Address, pAddrs, true);
-
             Client.SendSyncCommand(cmd, ApplicationInfo.Instance.Address);
             SyncTrigged = true;
         }
